@@ -14,6 +14,7 @@ namespace Brarovo.Front.Api.Host
 		private const BindingFlags ConstructorBindingFlags = BindingFlags.Public | BindingFlags.Instance | BindingFlags.CreateInstance;
 
 		private readonly AppDomain domain;
+		private readonly SerializableLog log;
 
 		public PluginDomain(HostSetup setup, SerializableLog log)
 		{

@@ -110,6 +110,7 @@ namespace Brarovo.Front.Api.Host
 
         private partial interface IVersionSpecificImplementation
         {
+            void InitializePluginContext(IServiceProvider services, IShutdownSignal shutdownSignal, SerializableLog log);
             void InitializeCulture();
             int? TryGetModuleId(Type pluginType);
             string TryGetApiVersionName(Type pluginType);

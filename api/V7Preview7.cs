@@ -1,0 +1,28 @@
+// API V7Preview7: what a plugin written against V7Preview7 implements, is handed by the host and asks the front for.
+using System;
+
+namespace Brarovo.Front.Api.V7Preview7
+{
+	public interface IFrontPlugin : IDisposable
+	{
+	}
+
+	public interface IPluginIntegrationService
+	{
+		string GetConfigsDirectoryPath();
+	}
+
+	public sealed class PluginContext : PluginContextBase<PluginContext>
+	{
+	}
+}
+
+namespace Brarovo.Front.Api.V7Preview7.Attributes
+{
+	public sealed class PluginLicenseModuleIdAttribute : PluginLicenseModuleIdAttributeBase
+	{
+		public PluginLicenseModuleIdAttribute(int moduleId) : base(moduleId)
+		{
+		}
+	}
+}
