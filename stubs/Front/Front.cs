@@ -44,7 +44,7 @@ namespace Brarovo.Front.Api.Stubs
 
 		public object GetService(Type serviceType)
 		{
-			return serviceType != typeof(IServiceProvider) && serviceType.IsInstanceOfType(this) ? this : null;
+			return serviceType.IsInterface && serviceType.Name.EndsWith("Service") && serviceType.IsInstanceOfType(this) ? this : null;
 		}
 
 		public string GetConfigsDirectoryPath()
